@@ -27,6 +27,7 @@ namespace Tests
 			while (!done())
 			{
 				Assert.True(DateTime.Now < end, "timed out");
+				System.Windows.Forms.Application.DoEvents();
 				Thread.Sleep(5);
 			}
 		}

@@ -49,29 +49,29 @@ namespace R43_02
 		[Serializable()]
 		public class Settings
 		{
-			public Key PrivateKey;
-			[NonSerialized()] public ArrayList PrivateKeys;
-			[NonSerialized()] public ArrayList PublicKeys;
+			public Key PrivateKey = new Key();
+			[NonSerialized()] public ArrayList PrivateKeys = new ArrayList();
+			[NonSerialized()] public ArrayList PublicKeys = new ArrayList();
 
-			public ArrayList Files; ///< Файлы 
+			public ArrayList Files = new ArrayList(); ///< Файлы 
 
 			public FormWindowState WindowState;	
-			public Size	WindowSize;
+			public Size	WindowSize = new Size(720, 430);
 			public Point WindowLoc;
-			public string LastFile;		
+			public string LastFile = "";		
 		
 			public bool g1; ///< При запуске открывать последний фаил
 			public bool g2;	///	< Получать сертификаты автоматически ( через Интернет)
 		
-			public bool barVisible;
-			public BarDockStyle barDS;
+			public bool barVisible = true;
+			public BarDockStyle barDS = BarDockStyle.Top;
 
-			public bool ststVisible;
+			public bool ststVisible = true;
  		
-			public bool mesVisible;
-			public BarDockStyle mesDS;
-			public int mesHeight;
-			public int mesWidth;
+			public bool mesVisible = true;
+			public BarDockStyle mesDS = BarDockStyle.Bottom;
+			public int mesHeight = 75;
+			public int mesWidth = 200;
 			public void AddFile(string fname) ///< Добавляет имя последних открытых файлов
 			{
 				for(int i=0;i<Files.Count;i++)
@@ -1552,7 +1552,7 @@ namespace R43_02
 					if (UnknownKey(iKey))
 					{
 
-						if (publicKey.LoadKey(Application.StartupPath + "\\Keys\\public\\Key"+iKey.ToString()+".xml"))
+						if (publicKey.LoadKey(Application.StartupPath + "\\Keys\\public\\key"+iKey.ToString()+".xml"))
 						{
 
 							cRSA = publicKey.RSAKey;

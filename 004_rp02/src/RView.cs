@@ -12,7 +12,8 @@ namespace rp02
 	public class RView : common.RadioVisualization
 	{
 		private RP2 box;
-		private bool filling = false;
+		private object edited = null;
+		private int rows = 0;
 		private int printed = 0;
 		private string title = "";
 		private System.Windows.Forms.Label label1;
@@ -60,8 +61,9 @@ namespace rp02
 			this.grid.Name = "grid";
 			this.grid.RowHeadersWidth = 24;
 			this.grid.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.grid_CellValidating);
-			this.grid.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_CellValueChanged);
-			this.grid.UserDeletedRow += new System.Windows.Forms.DataGridViewRowEventHandler(this.grid_UserDeletedRow);
+			this.grid.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.grid_CellBeginEdit);
+			this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_CellEndEdit);
+			this.grid.RowsRemoved += new System.Windows.Forms.DataGridViewRowsRemovedEventHandler(this.grid_RowsRemoved);
 			// 
 			// colNum
 			// 
@@ -140,14 +142,14 @@ namespace rp02
 				Invoke(new MethodInvoker(Fill));
 				return;
 			}
-			filling = true;
+			rows = 0;
 			grid.Rows.Clear();
 			for (int i = 0; i < box.chn.Count; i++)
 			{
 				grid.Rows.Add((i + 1).ToString(), MHz(box.chn[i].Rx), MHz(box.chn[i].Tx));
 			}
+			rows = box.chn.Count;
 			label1.Text = RangeText();
-			filling = false;
 		}
 
 		public override object GetBox()
@@ -216,23 +218,51 @@ namespace rp02
 			}
 		}
 
-		private void grid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+		private void grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
 		{
-			if (filling || e.RowIndex < 0)
+			edited = grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+		}
+
+		private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+		{
+			DataGridViewRow row = grid.Rows[e.RowIndex];
+			if (object.Equals(row.Cells[e.ColumnIndex].Value, edited))
 			{
 				return;
 			}
-			DataGridViewRow row = grid.Rows[e.RowIndex];
 			if (row.Cells[0].Value == null)
 			{
 				row.Cells[0].Value = (e.RowIndex + 1).ToString();
 			}
+			rows = ChannelRows();
 			Changed();
 		}
 
-		private void grid_UserDeletedRow(object sender, DataGridViewRowEventArgs e)
+		/// <summary>
+		/// Число строк каналов (без строки для нового канала)
+		/// </summary>
+		private int ChannelRows()
 		{
-			filling = true;
+			return grid.Rows.Count - (grid.AllowUserToAddRows ? 1 : 0);
+		}
+
+		private void grid_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
+		{
+			// counted once the grid is done: Mono also drops and brings back its row for a new channel
+			if (IsHandleCreated)
+			{
+				BeginInvoke(new MethodInvoker(RowsDeleted));
+			}
+		}
+
+		private void RowsDeleted()
+		{
+			int n = ChannelRows();
+			if (n >= rows)
+			{
+				return;
+			}
+			rows = n;
 			foreach (DataGridViewRow row in grid.Rows)
 			{
 				if (!row.IsNewRow)
@@ -240,7 +270,6 @@ namespace rp02
 					row.Cells[0].Value = (row.Index + 1).ToString();
 				}
 			}
-			filling = false;
 			Changed();
 		}
 
