@@ -81,11 +81,12 @@ namespace DevExpress.XtraBars
 			target.Clear();
 			foreach (LinkPersistInfo link in links)
 			{
-				if (link.BeginGroup && target.Count > 0)
+				ToolStripItem[] items = link.Item.Create(inMenu);
+				if (link.BeginGroup && target.Count > 0 && items.Length > 0)
 				{
 					target.Add(new ToolStripSeparator());
 				}
-				target.AddRange(link.Item.Create(inMenu));
+				target.AddRange(items);
 			}
 		}
 	}
