@@ -87,6 +87,16 @@ namespace Tests
 			return (rp02.RP2)Get<rp02.RView>(f, "rView1").GetBox();
 		}
 
+		/// <summary>Saves the settings signed with a personal key of the test's own, then opens the file again from the recent list.</summary>
+		public static void SaveSignedAndOpen(Form1 f, int num)
+		{
+			Get<Digest>(f, "privateKey").SetKeys(new RSACryptoServiceProvider(1024).ToXmlString(true), "Мастер", "Тест", "", DateTime.Now, false, num);
+			File(f, "sfd", TempFile("signed.xml"));
+			Click(f, "mbSaveAs");
+			Get<BarListItem>(f, "BarListItem1").ItemIndex = 0;
+			Click(f, "BarListItem1");
+		}
+
 		public static string TempFile(string name)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -196,13 +206,7 @@ namespace Tests
 			Assert.EndsWith("не найден.", open("c.xml", "not xml")[0]);
 
 			// a file signed with a personal key whose public key is not here
-			var rsa = new RSACryptoServiceProvider(1024);
-			Window.Get<Digest>(f, "privateKey").SetKeys(rsa.ToXmlString(true), "Мастер", "Тест", "", DateTime.Now, false, 4242);
-			string signed = Window.TempFile("signed.xml");
-			Window.File(f, "sfd", signed);
-			Window.Click(f, "mbSaveAs");
-			list.ItemIndex = 0;
-			Window.Click(f, "BarListItem1");
+			Window.SaveSignedAndOpen(f, 4242);
 			Assert.Contains("подписан Мастер. Для проверки подписи небходим файл http://www.vendor.example/uniprog/key4242.xml", Window.Messages(f)[0]);
 			f.Close();
 		}

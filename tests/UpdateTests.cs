@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
 using System.Windows.Forms;
-using DevExpress.XtraBars;
-using Evvorio.Cryptography;
 using R43_02;
 using Xunit;
 
@@ -27,13 +24,7 @@ namespace Tests
 				Form1 f = Window.Start(true);
 				Window.Answer<Param>(p => p.checkEdit2.Checked = true, DialogResult.OK);
 				Window.Click(f, "biParameter");
-				Window.Get<Digest>(f, "privateKey").SetKeys(new RSACryptoServiceProvider(1024).ToXmlString(true), "Мастер", "Тест", "", DateTime.Now, false, 4343);
-				string signed = Window.TempFile("signed.xml");
-				Window.File(f, "sfd", signed);
-				Window.Click(f, "mbSaveAs");
-				var list = Window.Get<BarListItem>(f, "BarListItem1");
-				list.ItemIndex = 0;
-				Window.Click(f, "BarListItem1");
+				Window.SaveSignedAndOpen(f, 4343);
 				f.Close();
 
 				Assert.Contains("<Num>4343</Num>", File.ReadAllText(Path.Combine(dir, "update", "keys.xml")));

@@ -177,6 +177,9 @@ namespace rp02
 			});
 		}
 
+		/// <summary>
+		/// Ошибка поиска или сокета
+		/// </summary>
 		private void gac_Error(object sender, int code, string mes)
 		{
 			End("Ошибка: " + mes);
@@ -202,7 +205,7 @@ namespace rp02
 			dev.Sock.OnGetWord += new IrDANet.GACSocket.eGetWord(Sock_OnGetWord);
 			dev.Sock.OnSetHKData += new IrDANet.GACSocket.eSetSegment(Sock_OnSetHKData);
 			dev.Sock.OnGetHKData += new IrDANet.GACSocket.eGetHKData(Sock_OnGetHKData);
-			dev.Sock.OnError += new IrDANet.GACSocket.eError(Sock_OnError);
+			dev.Sock.OnError += new IrDANet.GACSocket.eError(gac_Error);
 			Status("Соединение с " + dev.ToString() + "...");
 			if (dev.Sock.Connect(dev.DeviceID) != 0)
 			{
@@ -261,11 +264,6 @@ namespace rp02
 			}
 			ShowWords();
 			End("Калибровка записана, ответ радиостанции получен.");
-		}
-
-		private void Sock_OnError(object sender, int code, string mes)
-		{
-			End("Ошибка: " + mes);
 		}
 
 		private void grid_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
