@@ -311,6 +311,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HiddenCalibrateAnswersNoShortcut()
+		{
+			Form1 f = Window.Start(true);
+			int opened = 0;
+			Window.Answer<Calibrate>(c => opened++, DialogResult.Cancel);
+			Action f12 = () =>
+			{
+				Message key = Message.Create(f.Handle, 0x100, (IntPtr)Keys.F12, IntPtr.Zero);
+				f.PreProcessMessage(ref key);
+				Application.DoEvents();
+			};
+			f12();
+			Assert.Equal(0, opened);
+
+			// with a key that has D, Form1 shows the item and its shortcut works again
+			Window.Get<BarItem>(f, "mbCalibrate").Visibility = BarItemVisibility.Always;
+			f12();
+			Assert.Equal(1, opened);
+			f.Close();
+		}
+
+		[Fact]
 		public void AboutShowsParserDescription()
 		{
 			Form1 f = Window.Start(true);

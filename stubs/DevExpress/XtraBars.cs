@@ -119,10 +119,10 @@ namespace DevExpress.XtraBars
 			set { visibility = value; Update(); }
 		}
 
-		/// <summary>Raises ItemClick, as a click on any of the item's links does.</summary>
+		/// <summary>Raises ItemClick, as a click on any of the item's links or its shortcut does; a hidden item answers neither.</summary>
 		public virtual void PerformClick()
 		{
-			if (ItemClick != null)
+			if (ItemClick != null && visibility != BarItemVisibility.Never)
 			{
 				ItemClick(Manager, new ItemClickEventArgs(this));
 			}
@@ -185,7 +185,7 @@ namespace DevExpress.XtraBars
 
 		public override void PerformClick()
 		{
-			if (ButtonStyle == BarButtonStyle.Check)
+			if (ButtonStyle == BarButtonStyle.Check && Visibility != BarItemVisibility.Never)
 			{
 				Down = !Down;
 			}
