@@ -124,7 +124,7 @@ namespace DevExpress.XtraEditors
 		public ImageListBoxControl()
 		{
 			items = new ItemCollection(this);
-			DrawMode = DrawMode.OwnerDrawFixed;
+			DrawMode = DrawMode.OwnerDrawVariable;
 		}
 
 		internal ListBox.ObjectCollection BaseItems
@@ -145,6 +145,12 @@ namespace DevExpress.XtraEditors
 			{
 				ToolTipController.tip.SetToolTip(this, ToolTip);
 			}
+		}
+
+		/// <summary>An item is as high as its lines.</summary>
+		protected override void OnMeasureItem(MeasureItemEventArgs e)
+		{
+			e.ItemHeight = ItemHeight + (items[e.Index].ToString().Split('\n').Length - 1) * Font.Height;
 		}
 
 		protected override void OnDrawItem(DrawItemEventArgs e)

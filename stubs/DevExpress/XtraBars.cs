@@ -428,9 +428,11 @@ namespace DevExpress.XtraBars
 		}
 	}
 
-	/// <summary>A panel docked in the form, with its caption above its controls.</summary>
+	/// <summary>A panel docked in the form, with its caption above its controls; its inner edge drags to resize it.</summary>
 	public class BarDockWindow : Panel, ISupportInitialize
 	{
+		private const int edge = 4;
+		private bool dragging;
 		private BarManager manager;
 		private BarDockStyle dockStyle = BarDockStyle.Bottom;
 		private Size dockedSize = new Size(200, 100);
@@ -504,7 +506,9 @@ namespace DevExpress.XtraBars
 				Dock = System.Windows.Forms.DockStyle.Bottom;
 				break;
 			}
-			if (Dock == System.Windows.Forms.DockStyle.Left || Dock == System.Windows.Forms.DockStyle.Right)
+			Padding = new Padding(Dock == System.Windows.Forms.DockStyle.Right ? edge : 0, Dock == System.Windows.Forms.DockStyle.Bottom ? edge : 0,
+				Dock == System.Windows.Forms.DockStyle.Left ? edge : 0, Dock == System.Windows.Forms.DockStyle.Top ? edge : 0);
+			if (Side)
 			{
 				Width = dockedSize.Width;
 			}
@@ -512,6 +516,56 @@ namespace DevExpress.XtraBars
 			{
 				Height = dockedSize.Height;
 			}
+		}
+
+		bool Side
+		{
+			get { return Dock == System.Windows.Forms.DockStyle.Left || Dock == System.Windows.Forms.DockStyle.Right; }
+		}
+
+		/// <summary>How far a point of the panel lies from its outer edge, toward the inner one.</summary>
+		int Depth(Point p)
+		{
+			switch (Dock)
+			{
+			case System.Windows.Forms.DockStyle.Top:
+				return p.Y;
+			case System.Windows.Forms.DockStyle.Left:
+				return p.X;
+			case System.Windows.Forms.DockStyle.Right:
+				return Width - p.X;
+			default:
+				return Height - p.Y;
+			}
+		}
+
+		bool OnEdge(Point p)
+		{
+			return Depth(p) > (Side ? Width : Height) - edge;
+		}
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			dragging = e.Button == MouseButtons.Left && OnEdge(e.Location);
+			base.OnMouseDown(e);
+		}
+
+		/// <summary>While the inner edge is dragged, DockedSize follows it, as far as the form reaches.</summary>
+		protected override void OnMouseMove(MouseEventArgs e)
+		{
+			Cursor = dragging || OnEdge(e.Location) ? (Side ? Cursors.VSplit : Cursors.HSplit) : Cursors.Default;
+			if (dragging && Parent.ClientRectangle.Contains(e.X + Left, e.Y + Top))
+			{
+				int depth = Math.Max(caption.Height + edge, Depth(e.Location));
+				DockedSize = Side ? new Size(depth, dockedSize.Height) : new Size(dockedSize.Width, depth);
+			}
+			base.OnMouseMove(e);
+		}
+
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			dragging = false;
+			base.OnMouseUp(e);
 		}
 
 		public void BeginInit() { }
