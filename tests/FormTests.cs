@@ -155,6 +155,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BadFrequencyMarkGoesWhenEditIsCancelled()
+		{
+			Form1 f = WithChannels(1);
+			var grid = Window.Get<DataGridView>(Window.Get<rp02.RView>(f, "rView1"), "grid");
+			grid.CurrentCell = grid[1, 1];
+			grid.BeginEdit(true);
+			grid.EditingControl.Text = "abc";
+			Assert.False(grid.EndEdit());
+			Assert.NotEqual("", grid.Rows[1].ErrorText);
+
+			// Esc
+			typeof(DataGridView).GetMethod("ProcessEscapeKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { Keys.Escape });
+			Application.DoEvents();
+			Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.Equal("", r.ErrorText));
+			f.Text = "x";
+			f.Close();
+		}
+
+		[Fact]
 		public void SaveAsThenOpenReadsBack()
 		{
 			Form1 f = WithChannels(3);

@@ -64,6 +64,7 @@ namespace rp02
 			this.grid.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.grid_CellBeginEdit);
 			this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_CellEndEdit);
 			this.grid.RowsRemoved += new System.Windows.Forms.DataGridViewRowsRemovedEventHandler(this.grid_RowsRemoved);
+			this.grid.ControlRemoved += new System.Windows.Forms.ControlEventHandler(this.grid_ControlRemoved);
 			// 
 			// colNum
 			// 
@@ -215,6 +216,17 @@ namespace rp02
 			else
 			{
 				grid.Rows[e.RowIndex].ErrorText = "";
+			}
+		}
+
+		/// <summary>
+		/// Правка окончена (и отменена по Esc): редактор убран из таблицы, отметка об ошибке тоже
+		/// </summary>
+		private void grid_ControlRemoved(object sender, ControlEventArgs e)
+		{
+			if (grid.CurrentRow != null)
+			{
+				grid.CurrentRow.ErrorText = "";
 			}
 		}
 
