@@ -150,6 +150,17 @@ namespace Tests
 			Application.DoEvents();
 			Assert.EndsWith("*", f.Text);
 			Assert.Single(Window.Box(f).chn);
+
+			// a channel typed into the row for a new one
+			f.Text = "x";
+			grid.CurrentCell = grid[2, 1];
+			grid.BeginEdit(true);
+			grid.EditingControl.Text = "151";
+			grid.EndEdit();
+			Application.DoEvents();
+			Assert.EndsWith("*", f.Text);
+			Assert.Equal("2", grid[0, 1].Value);
+			Assert.Equal(151000000, Window.Box(f).chn[1].Tx);
 			f.Text = "x";
 			f.Close();
 		}

@@ -238,6 +238,18 @@ namespace rp02
 		private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
 		{
 			DataGridViewRow row = grid.Rows[e.RowIndex];
+			if (row.IsNewRow)
+			{
+				// Mono puts the row for a new channel, with what was typed into it, in the grid after this event
+				BeginInvoke(new MethodInvoker(delegate
+				{
+					if (e.RowIndex < ChannelRows())
+					{
+						grid_CellEndEdit(sender, e);
+					}
+				}));
+				return;
+			}
 			if (object.Equals(row.Cells[e.ColumnIndex].Value, edited))
 			{
 				return;
