@@ -36,10 +36,7 @@ namespace Tests
 			Assert.Equal("st", cali.admin1.Port);
 			Assert.Equal("77", grid[1, 7].Value);
 
-			grid.CurrentCell = grid[1, 5];
-			grid.BeginEdit(true);
-			grid.EditingControl.Text = "4660";
-			grid.EndEdit();
+			Window.Type(grid, 1, 5, "4660");
 			button.PerformClick();
 			Stations.Wait(() => Status(cali.admin1) == "Калибровка записана, ответ радиостанции получен.");
 			Assert.Equal("4660", grid[1, 5].Value);

@@ -76,6 +76,15 @@ namespace Tests
 			Answer(x => x.GetType().Name == "MessageBoxForm", x => x.Controls.OfType<Button>().First(b => b.DialogResult == result || b.Text.Replace("&", "") == result.ToString()).PerformClick());
 		}
 
+		/// <summary>Types a text into a cell of a grid; false when the grid refuses it.</summary>
+		public static bool Type(DataGridView grid, int column, int row, string text)
+		{
+			grid.CurrentCell = grid[column, row];
+			grid.BeginEdit(true);
+			grid.EditingControl.Text = text;
+			return grid.EndEdit();
+		}
+
 		public static string[] Messages(Form1 f)
 		{
 			var items = Get<DevExpress.XtraEditors.ImageListBoxControl>(f, "listBox1").Items;
@@ -135,10 +144,7 @@ namespace Tests
 		{
 			Form1 f = WithChannels(2);
 			var grid = Window.Get<DataGridView>(Window.Get<rp02.RView>(f, "rView1"), "grid");
-			grid.CurrentCell = grid[1, 0];
-			grid.BeginEdit(true);
-			grid.EditingControl.Text = "150,5";
-			grid.EndEdit();
+			Window.Type(grid, 1, 0, "150,5");
 			Assert.EndsWith("*", f.Text);
 			Assert.Equal(150500000, Window.Box(f).chn[0].Rx);
 
@@ -153,10 +159,7 @@ namespace Tests
 
 			// a channel typed into the row for a new one
 			f.Text = "x";
-			grid.CurrentCell = grid[2, 1];
-			grid.BeginEdit(true);
-			grid.EditingControl.Text = "151";
-			grid.EndEdit();
+			Window.Type(grid, 2, 1, "151");
 			Application.DoEvents();
 			Assert.EndsWith("*", f.Text);
 			Assert.Equal("2", grid[0, 1].Value);
@@ -170,10 +173,7 @@ namespace Tests
 		{
 			Form1 f = WithChannels(1);
 			var grid = Window.Get<DataGridView>(Window.Get<rp02.RView>(f, "rView1"), "grid");
-			grid.CurrentCell = grid[1, 1];
-			grid.BeginEdit(true);
-			grid.EditingControl.Text = "abc";
-			Assert.False(grid.EndEdit());
+			Assert.False(Window.Type(grid, 1, 1, "abc"));
 			Assert.NotEqual("", grid.Rows[1].ErrorText);
 
 			// Esc
