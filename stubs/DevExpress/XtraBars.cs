@@ -539,21 +539,21 @@ namespace DevExpress.XtraBars
 			}
 		}
 
-		bool OnEdge(Point p)
+		bool AtEdge(Point p)
 		{
 			return Depth(p) > (Side ? Width : Height) - edge;
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			dragging = e.Button == MouseButtons.Left && OnEdge(e.Location);
+			dragging = e.Button == MouseButtons.Left && AtEdge(e.Location);
 			base.OnMouseDown(e);
 		}
 
 		/// <summary>While the inner edge is dragged, DockedSize follows it, as far as the form reaches.</summary>
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			Cursor = dragging || OnEdge(e.Location) ? (Side ? Cursors.VSplit : Cursors.HSplit) : Cursors.Default;
+			Cursor = dragging || AtEdge(e.Location) ? (Side ? Cursors.VSplit : Cursors.HSplit) : Cursors.Default;
 			if (dragging && Parent.ClientRectangle.Contains(e.X + Left, e.Y + Top))
 			{
 				int depth = Math.Max(caption.Height + edge, Depth(e.Location));
