@@ -280,29 +280,31 @@ namespace rp02
 			}
 			else
 			{
-				SelForm fo=new SelForm();
-				foreach (int i in gac)
-				{
-					if (gac[ i ].PName == "RP#02")
-					{
-						fo.listBox1.Items.Add(gac[ i ].Serial);
-					}
-				}
-				fo.listBox1.SelectedIndex = 0;
-				if (fo.ShowDialog() == DialogResult.OK)
+				using (SelForm fo=new SelForm())
 				{
 					foreach (int i in gac)
 					{
-						if (gac[ i ].PName == "RP#02" && gac[ i ].Serial == (int)fo.listBox1.SelectedItem)
+						if (gac[ i ].PName == "RP#02")
 						{
-							return gac[ i ];
+							fo.listBox1.Items.Add(gac[ i ].Serial);
 						}
 					}
-					return null;
-				}
-				else
-				{
-					return null;
+					fo.listBox1.SelectedIndex = 0;
+					if (fo.ShowDialog() == DialogResult.OK)
+					{
+						foreach (int i in gac)
+						{
+							if (gac[ i ].PName == "RP#02" && gac[ i ].Serial == (int)fo.listBox1.SelectedItem)
+							{
+								return gac[ i ];
+							}
+						}
+						return null;
+					}
+					else
+					{
+						return null;
+					}
 				}
 			}
 		}
@@ -1243,14 +1245,14 @@ namespace rp02
 
 		private void Sock_OnReload(object sender, bool res)
 		{
-			cmd = 5;
+			cmd = res ? 5 : 15;
 			if (dev.Sock.Close() != 0)
 			{
 				cmd = 0;
 				dev = null;
 				if (OnSave != null)
 				{
-					OnSave(this, true);
+					OnSave(this, res);
 				}
 			}
 		}
