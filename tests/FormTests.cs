@@ -233,7 +233,7 @@ namespace Tests
 			string[] m = open("b.xml", "<Dalrerio><Radiostation type=\"RP#\" version=\"1\"><Range>150,158,166,175,175,175,175,175</Range></Radiostation></Dalrerio>");
 			Assert.StartsWith("В Файле", m[2]);
 			Assert.Equal(150, Window.Box(f).st.frrange[0]);
-			Assert.EndsWith("не найден.", open("c.xml", "not xml")[0]);
+			Assert.StartsWith("Ошибка при загрузке файла", open("c.xml", "not xml")[0]);
 
 			// a file signed with a personal key whose public key is not here
 			Window.SaveSignedAndOpen(f, 4242);

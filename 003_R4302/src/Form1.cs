@@ -1268,9 +1268,10 @@ namespace R43_02
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
 			// прочитать настройки
+			System.IO.FileStream fs = null;
 			try
 			{
-				System.IO.FileStream fs = new System.IO.FileStream(Application.LocalUserAppDataPath + "\\settings.xml", System.IO.FileMode.Open);
+				fs = new System.IO.FileStream(Application.LocalUserAppDataPath + "\\settings.xml", System.IO.FileMode.Open);
 				System.Runtime.Serialization.Formatters.Soap.SoapFormatter sr = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
 
 				stn = (Settings)sr.Deserialize(fs);
@@ -1283,6 +1284,8 @@ namespace R43_02
 			catch
 			{
 				//если не получилось - новые настройки
+				if (fs != null)
+					fs.Close();
 				stn = new Settings();
 			}
 			//загрузить личные ключи
@@ -1303,7 +1306,7 @@ namespace R43_02
 						}
 					}
 				}
-				if (stn.PrivateKey.Name!="" && privateKey.KeyName ==  stn.PrivateKey.Name)
+				if (stn.PrivateKey.Name!="" && privateKey.KeyName !=  stn.PrivateKey.Name)
 				{
 					if (!privateKey.LoadKey(stn.PrivateKey.File))
 					{
@@ -1311,7 +1314,7 @@ namespace R43_02
 						listBox1.Items.Insert(0,new ImageListBoxItem("Личная подпись "+stn.PrivateKey.Name+" не найдена!",2));
 					}
 				}
-				else
+				else if (stn.PrivateKey.Name=="")
 					privateKey.Clear();
 			}
 			catch
@@ -1464,7 +1467,7 @@ namespace R43_02
 						{
 							if (publicKey.CheckSignatureXmlFile(doc))
 							{
-								listBox1.Items.Insert(0,new ImageListBoxItem(str + " подписан " + ((XmlNode)x["KeyName"]).InnerText + ".", 0));
+								listBox1.Items.Insert(0,new ImageListBoxItem(str + " подписан " + publicKey.KeyName + ".", 0));
 							}
 							else
 							{
@@ -1487,9 +1490,13 @@ namespace R43_02
 					listBox1.Items.Insert(0,new ImageListBoxItem(str+" без подписи.", 2));
 				}
 			}
-			catch
+			catch (System.IO.IOException)
 			{
 				listBox1.Items.Insert(0,new ImageListBoxItem(str+" не найден.", 1));
+			}
+			catch
+			{
+				listBox1.Items.Insert(0,new ImageListBoxItem("Ошибка при загрузке файла "+str+".", 1));
 			}
 		}
 		#endregion
@@ -1670,6 +1677,7 @@ namespace R43_02
 				para[0] = "-key";
 				AppDomain myDomain = AppDomain.CreateDomain("otherDomain");
 				myDomain.ExecuteAssembly(@Application.StartupPath+"\\Update.exe", new Evidence(), para);
+				AppDomain.Unload(myDomain);
 				return true;
 			}
 			else
