@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using IrDANet;
 using Xunit;
@@ -141,6 +142,16 @@ namespace Tests
 			run(() => sock.SetChannel(new byte[16]), "channel True");
 			run(() => sock.GetSegment(300), "error 4");
 			Assert.Null(segment);
+
+			// data longer than the segment is refused, and the socket stays free
+			Assert.Equal(-3, sock.SetSegment(256, new byte[129]));
+			Assert.False(sock.IsBusy);
+
+			// a station that does not answer in time: its answer is held back
+			sock.TimeOut = 50;
+			object link = typeof(GACSocket).GetField("sock", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sock);
+			lock (typeof(IrDASocket).GetField("packets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(link))
+				run(() => sock.GetWord(6), "word -1");
 			run(sock.Close, "closed True");
 
 			// the memory stays in the station file

@@ -768,7 +768,8 @@ namespace IrDANet
         return -2;
       }
 
-      // From this point on, IsBusy reports true. Only DoData or the timer set cmd back to 0.
+      // From this point on, IsBusy reports true. DoData, the timer or a refused length set cmd back
+      // to 0.
       cmd = 3;
       if ( seg > 255 )
       {
@@ -780,9 +781,10 @@ namespace IrDANet
       }
       // The data must fit after the 4-byte header: at most 512 bytes for segments up to 255 and at
       // most 128 bytes for higher ones. Shorter data is padded with zeros up to the full packet
-      // length. This check comes after cmd is set, so the -3 return leaves cmd nonzero.
+      // length. This check comes after cmd is set, so the -3 return sets cmd back to 0.
       if ( data.Length > waitbytes - 4 )
       {
+        cmd = 0;
         return -3;
       }
       byte[] packet = new byte[waitbytes];
@@ -1339,6 +1341,8 @@ namespace IrDANet
         {
           errorpars( this, 3, "Ошибка передачи." );
         }
+        // No reply can come: the command ends at once as on a time out.
+        timer1_Elapsed( this, null );
       }
 
       // sendThread is cleared only after the timer is armed, so IsBusy stays true for the whole
@@ -1653,8 +1657,7 @@ namespace IrDANet
 
     private void timer1_Elapsed( object sender, ElapsedEventArgs e )
     {
-      // Only the timeouts for commands 1 through 5 raise events. For word, hk and channel commands
-      // the timeout falls through to default and leaves cmd nonzero, so the socket stays busy.
+      // Each command's timeout sets cmd back to 0 and raises its event with a failed result.
       switch ( cmd )
       {
         case 1:
@@ -1718,6 +1721,42 @@ namespace IrDANet
           if ( errorpars != null )
           {
             errorpars( this, 5, "EraseSegment: time out." );
+          }
+          break;
+
+        case 6:
+          cmd = 0;
+          if ( getwordpars != null )
+          {
+            getwordpars( this, -1, -1 );
+          }
+          if ( errorpars != null )
+          {
+            errorpars( this, 5, "GetWord: time out." );
+          }
+          break;
+
+        case 7:
+          cmd = 0;
+          if ( sethkpars != null )
+          {
+            sethkpars( this, -1 );
+          }
+          if ( errorpars != null )
+          {
+            errorpars( this, 5, "SetHKData: time out." );
+          }
+          break;
+
+        case 9:
+          cmd = 0;
+          if ( channelpars != null )
+          {
+            channelpars( this, false );
+          }
+          if ( errorpars != null )
+          {
+            errorpars( this, 5, "SetChannel: time out." );
           }
           break;
 
