@@ -287,9 +287,10 @@ namespace Evvorio.Cryptography
 		{
 			try
 			{
-				// This exports the private part only to check that SunRSA has one. Without it,
-				// saving fails here rather than inside ComputeSignature.
+				// This exports the private parts only to check that SunRSA and RSA have them. Without
+				// them, saving fails here, before any field changes, rather than later.
 				SunRSA.ToXmlString(true);
+				RSA.ToXmlString(true);
 			}
 			catch
 			{
@@ -448,6 +449,11 @@ namespace Evvorio.Cryptography
 					if(pathNode["Notes"]!=null)
 					{
 						notes = pathNode["Notes"].InnerText;
+					}
+					DateTime begin;
+					if(pathNode["BeginDate"]!=null && DateTime.TryParse(pathNode["BeginDate"].InnerText, out begin))
+					{
+						bdt = begin;
 					}
 					// Only the exact text "True", as written by bool.ToString, sets d. Any other
 					// value or a missing element clears it.
