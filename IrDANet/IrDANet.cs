@@ -55,7 +55,7 @@ namespace IrDANet
     private GACDevice gd;
     private eSearchCompleted searchpars = null;
     private eChangeGAC newpars = null;
-    private eChangeGAC looespars = null;
+    private eChangeGAC lostpars = null;
     private eError errorpars = null;
 
     public GACProcessor( IContainer container )
@@ -137,7 +137,7 @@ namespace IrDANet
     private void SearchThread()
     {
       int number = 0;
-      int loost = 0;
+      int lost = 0;
       int IrDAError;
       IrDASocket.DeviceList dev;
       dev = IrDASocket.GetDeviceList( out IrDAError );
@@ -266,10 +266,10 @@ namespace IrDANet
         // Если устройство старое.
         if ( newTab[id] == null )
         {
-          loost++;
-          if ( looespars != null )
+          lost++;
+          if ( lostpars != null )
           {
-            looespars( this, gacDevices[id] as GACDevice );
+            lostpars( this, gacDevices[id] as GACDevice );
           }
         }
         else
@@ -283,7 +283,7 @@ namespace IrDANet
       allDevices = newTab;
       if ( searchpars != null )
       {
-        searchpars( this, gacDevices.Count, number, loost );
+        searchpars( this, gacDevices.Count, number, lost );
       }
       // Завершаем поток
       searchThread = null;
@@ -384,11 +384,11 @@ namespace IrDANet
     {
       add
       {
-        looespars += value;
+        lostpars += value;
       }
       remove
       {
-        looespars -= value;
+        lostpars -= value;
       }
     }
 
@@ -578,7 +578,7 @@ namespace IrDANet
     private eInfo infopars = null;
     private eGetSegment getpars = null;
     private eSetSegment setpars = null;
-    private eSetSegment errsetpars = null;
+    private eSetSegment erasepars = null;
     private eConnectCompleted reloadpars = null;
     private eGetWord getwordpars = null;
     private eSetSegment sethkpars = null;
@@ -1087,11 +1087,11 @@ namespace IrDANet
     {
       add
       {
-        errsetpars += value;
+        erasepars += value;
       }
       remove
       {
-        errsetpars -= value;
+        erasepars -= value;
       }
     }
 
@@ -1509,17 +1509,17 @@ namespace IrDANet
           cmd = 0;
           if ( data.Length == 4 && data[0] == 0x84 )
           {
-            if ( errsetpars != null )
+            if ( erasepars != null )
             {
-              errsetpars( this, data[2] + data[3] * 256 );
+              erasepars( this, data[2] + data[3] * 256 );
             }
           }
           else
           {
             // Ошибка при передачи
-            if ( errsetpars != null )
+            if ( erasepars != null )
             {
-              errsetpars( this, -1 );
+              erasepars( this, -1 );
             }
             if ( errorpars != null )
             {
@@ -1701,9 +1701,9 @@ namespace IrDANet
         case 4:
           // Таймаут ожидания очистки модуля.
           cmd = 0;
-          if ( errsetpars != null )
+          if ( erasepars != null )
           {
-            errsetpars( this, -1 );
+            erasepars( this, -1 );
           }
           if ( errorpars != null )
           {
