@@ -118,8 +118,7 @@ namespace Evvorio.Cryptography
 				XmlElement root = xd["Dalrerio"];
 				if(root!=null)
 				{
-					XmlNode xn=null;
-					xn=root["PrivateKey"];
+					XmlNode xn=root["PrivateKey"];
 					if(xn!=null)
 					{
 						SunRSA.FromXmlString(xn["RSAKeyValue"].OuterXml);
@@ -269,9 +268,7 @@ namespace Evvorio.Cryptography
 			xmlSign.AddReference(reference);
 			xmlSign.ComputeSignature();
 			
-			XmlElement ret = xmlSign.GetXml();
-			XmlNode xn = ret["Object"];
-			return ret.OuterXml;
+			return xmlSign.GetXml().OuterXml;
 		}
 		///<summary>
 		///  Сохраняет публичный и приватный ключи
@@ -421,43 +418,42 @@ namespace Evvorio.Cryptography
 					if(root==null)
 						return false;
 					
-					XmlNode pathNode=null;
-					pathNode=root["PrivateKey"];
-					if(pathNode!=null)
+					XmlNode keyNode=root["PrivateKey"];
+					if(keyNode!=null)
 					{
-						RSA.FromXmlString(pathNode["RSAKeyValue"].OuterXml);
+						RSA.FromXmlString(keyNode["RSAKeyValue"].OuterXml);
 					}
 					else
 					{
-						pathNode=root["PublicKey"];
-						if(pathNode!=null)
+						keyNode=root["PublicKey"];
+						if(keyNode!=null)
 						{
-							RSA.FromXmlString(pathNode["RSAKeyValue"].OuterXml);
+							RSA.FromXmlString(keyNode["RSAKeyValue"].OuterXml);
 						}
 						else
 							return false;
 					}
 					// These fields keep their previous values when the element is absent.
-					if(pathNode["Name"]!=null)
+					if(keyNode["Name"]!=null)
 					{
-						name = pathNode["Name"].InnerText;
+						name = keyNode["Name"].InnerText;
 					}
-					if(pathNode["Owner"]!=null)
+					if(keyNode["Owner"]!=null)
 					{
-						owner = pathNode["Owner"].InnerText;
+						owner = keyNode["Owner"].InnerText;
 					}
-					if(pathNode["Notes"]!=null)
+					if(keyNode["Notes"]!=null)
 					{
-						notes = pathNode["Notes"].InnerText;
+						notes = keyNode["Notes"].InnerText;
 					}
 					DateTime begin;
-					if(pathNode["BeginDate"]!=null && DateTime.TryParse(pathNode["BeginDate"].InnerText, out begin))
+					if(keyNode["BeginDate"]!=null && DateTime.TryParse(keyNode["BeginDate"].InnerText, out begin))
 					{
 						bdt = begin;
 					}
 					// Only the exact text "True", as written by bool.ToString, sets d. Any other
 					// value or a missing element clears it.
-					if(pathNode["D"]!=null && pathNode["D"].InnerText=="True")
+					if(keyNode["D"]!=null && keyNode["D"].InnerText=="True")
 					{
 						d=true;
 					}
