@@ -32,15 +32,15 @@ namespace R43_02
 			public string Site = "";
 			public int NumKey =0;
 			public Key(){}
-			public Key(string sn, string sf, bool bd, int k,string s1,string s2,string s3)
+			public Key(string name, string file, bool d, int numKey,string owner,string notes,string site)
 			{
-				Name = sn;
-				File = sf;
-				D = bd;
-				Notes = s2;
-				Owner = s1;
-				Site = s3;
-				NumKey = k;
+				Name = name;
+				File = file;
+				D = d;
+				Notes = notes;
+				Owner = owner;
+				Site = site;
+				NumKey = numKey;
 			}
 		}
 		/// <summary>
@@ -908,16 +908,16 @@ namespace R43_02
 			if (privateKey.KeyName!="")
 			{
 				System.Xml.XmlElement nKeyInfo = doc.CreateElement("Dalrerio");
-				System.Xml.XmlElement ndrev = doc.CreateElement("KeyName");
-				ndrev.InnerText = privateKey.KeyName;
-				nKeyInfo.AppendChild(ndrev);
-				ndrev = doc.CreateElement("KeySite");
-				ndrev.InnerText = privateKey.Site;
-				nKeyInfo.AppendChild(ndrev);
+				System.Xml.XmlElement nChild = doc.CreateElement("KeyName");
+				nChild.InnerText = privateKey.KeyName;
+				nKeyInfo.AppendChild(nChild);
+				nChild = doc.CreateElement("KeySite");
+				nChild.InnerText = privateKey.Site;
+				nKeyInfo.AppendChild(nChild);
 
-				ndrev = doc.CreateElement("Save");
-				ndrev.InnerText = DateTime.Now.ToUniversalTime().ToString() + " (время UTC)";
-				nRoot.AppendChild(ndrev);
+				nChild = doc.CreateElement("Save");
+				nChild.InnerText = DateTime.Now.ToUniversalTime().ToString() + " (время UTC)";
+				nRoot.AppendChild(nChild);
 				XmlDocumentFragment docfrag = doc.CreateDocumentFragment();
 				docfrag.InnerXml = privateKey.GetSignatureXml(nRoot);
 				nKeyInfo.AppendChild(docfrag);
@@ -966,16 +966,16 @@ namespace R43_02
 				if (privateKey.KeyName!="")
 				{
 					System.Xml.XmlElement nKeyInfo = doc.CreateElement("Dalrerio");
-					System.Xml.XmlElement ndrev = doc.CreateElement("KeyName");
-					ndrev.InnerText = privateKey.KeyName;
-					nKeyInfo.AppendChild(ndrev);
-					ndrev = doc.CreateElement("KeySite");
-					ndrev.InnerText = privateKey.Site;
-					nKeyInfo.AppendChild(ndrev);
+					System.Xml.XmlElement nChild = doc.CreateElement("KeyName");
+					nChild.InnerText = privateKey.KeyName;
+					nKeyInfo.AppendChild(nChild);
+					nChild = doc.CreateElement("KeySite");
+					nChild.InnerText = privateKey.Site;
+					nKeyInfo.AppendChild(nChild);
 
-					ndrev = doc.CreateElement("Save");
-					ndrev.InnerText = DateTime.Now.ToUniversalTime().ToString() + " (время UTC)";
-					nRoot.AppendChild(ndrev);
+					nChild = doc.CreateElement("Save");
+					nChild.InnerText = DateTime.Now.ToUniversalTime().ToString() + " (время UTC)";
+					nRoot.AppendChild(nChild);
 					XmlDocumentFragment docfrag = doc.CreateDocumentFragment();
 					docfrag.InnerXml = privateKey.GetSignatureXml(nRoot);
 					nKeyInfo.AppendChild(docfrag);
@@ -1161,7 +1161,7 @@ namespace R43_02
 		private void mbUpdate_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
 		{
 			AppDomain myDomain = AppDomain.CreateDomain("otherDomain");
-			myDomain.ExecuteAssembly(@Application.StartupPath+"\\Update.exe", new Evidence());
+			myDomain.ExecuteAssembly(Application.StartupPath+"\\Update.exe", new Evidence());
 		}
 
 		/// <summary>
@@ -1169,7 +1169,7 @@ namespace R43_02
 		/// </summary>
 		private void mbHelp1_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
 		{
-			Help.ShowHelpIndex(this, @Application.StartupPath +"\\Help\\R43-02.chm");
+			Help.ShowHelpIndex(this, Application.StartupPath +"\\Help\\R43-02.chm");
 		}
 
 		/// <summary>
@@ -1404,7 +1404,7 @@ namespace R43_02
 		}
 		#endregion
 
-		#region Раоота с файлами
+		#region Работа с файлами
 		/// <summary>
 		/// Изменилось состояние радиостанции ( откликнулось слушание события )
 		/// </summary>
@@ -1456,7 +1456,7 @@ namespace R43_02
 				{
 					XmlNode x = doc["Dalrerio"];
 
-					string n = ((XmlNode)x["KeySite"]).InnerText;
+					string n = x["KeySite"].InnerText;
 					n = n.Remove(0,n.LastIndexOf("/")+1);
 					string[] d = System.IO.Directory.GetFiles(Application.StartupPath + "\\Keys\\public", n);
 					n = n.Substring(3,n.Length-7);
@@ -1471,18 +1471,18 @@ namespace R43_02
 							}
 							else
 							{
-								listBox1.Items.Insert(0,new ImageListBoxItem(str + " подписан " + ((XmlNode)x["KeyName"]).InnerText + ". Подлинность не подверждаеться.", 1));
+								listBox1.Items.Insert(0,new ImageListBoxItem(str + " подписан " + x["KeyName"].InnerText + ". Подлинность не подверждаеться.", 1));
 							}
 
 						}
 						else 
 						{
-							listBox1.Items.Insert(0,new ImageListBoxItem(str+" подписан "+((XmlNode)x["KeyName"]).InnerText+". Для проверки подписи небходим файл "+((XmlNode)x["KeySite"]).InnerText+".", 2));
+							listBox1.Items.Insert(0,new ImageListBoxItem(str+" подписан "+x["KeyName"].InnerText+". Для проверки подписи небходим файл "+x["KeySite"].InnerText+".", 2));
 						}
 					}
 					else 
 					{
-						listBox1.Items.Insert(0,new ImageListBoxItem(str+" подписан "+((XmlNode)x["KeyName"]).InnerText+". Для проверки подписи небходим файл "+((XmlNode)x["KeySite"]).InnerText+".", 2));
+						listBox1.Items.Insert(0,new ImageListBoxItem(str+" подписан "+x["KeyName"].InnerText+". Для проверки подписи небходим файл "+x["KeySite"].InnerText+".", 2));
 					}
 				}
 				else
@@ -1618,8 +1618,8 @@ namespace R43_02
 		/// </summary>
 		private void parser1_Progress(object sender, int Maximum, int Value)
 		{
-			repositoryItemProgressBar1.Maximum = (int)Maximum;
-			biProgress.EditValue = (int) Value;
+			repositoryItemProgressBar1.Maximum = Maximum;
+			biProgress.EditValue = Value;
 		}
 		#endregion
 
@@ -1676,7 +1676,7 @@ namespace R43_02
 				string[] para = new string[1];
 				para[0] = "-key";
 				AppDomain myDomain = AppDomain.CreateDomain("otherDomain");
-				myDomain.ExecuteAssembly(@Application.StartupPath+"\\Update.exe", new Evidence(), para);
+				myDomain.ExecuteAssembly(Application.StartupPath+"\\Update.exe", new Evidence(), para);
 				AppDomain.Unload(myDomain);
 				return true;
 			}
