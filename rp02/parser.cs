@@ -586,7 +586,7 @@ namespace rp02
 			
 			case 2:
 				box.Encode(seg, data);
-				ChekSign (data);
+				CheckSign (data);
 				if (Progress != null)
 				{
 					Progress(this, 8, 6);
@@ -712,7 +712,7 @@ namespace rp02
 			
 			case 6:
 				box.Encode(2, data);
-				ChekSign (data);
+				CheckSign (data);
 				if (Progress != null)
 				{
 					Progress(this, 8, 6);
@@ -755,7 +755,7 @@ namespace rp02
 			
 			case 1:
 				box.Encode(seg, data);
-				ChekSign2 (data);
+				CheckSign2 (data);
 				if (Progress != null)
 				{
 					Progress(this, 8, 8);
@@ -993,7 +993,7 @@ namespace rp02
 					src=box.GetAlldata();
 					src[1786]=(byte)Key;
 					src[1787]=(byte)(Key>>8);
-					src=(byte[])rsa.SignData(src,"MD5");
+					src=rsa.SignData(src,"MD5");
 					Array.Copy(src,0,cmb,256,src.Length);
 				}
 				if (Progress != null)
@@ -1127,7 +1127,7 @@ namespace rp02
 					src = box.GetAlldata();
 					src[1786]=(byte)Key;
 					src[1787]=(byte)(Key>>8);
-					src=(byte[])rsa.SignData(src,"MD5");
+					src=rsa.SignData(src,"MD5");
 					Array.Copy(src,0,cmb,256,src.Length);
 				}
 				if (Progress != null)
@@ -1267,7 +1267,7 @@ namespace rp02
 
 		#endregion
 
-		private void ChekSign (byte[] dt)
+		private void CheckSign (byte[] dt)
 		{
 			
 			DateTime dtim= new DateTime(0);
@@ -1303,7 +1303,7 @@ namespace rp02
 			
 		}
 		
-		private void ChekSign2 (byte[] dt)
+		private void CheckSign2 (byte[] dt)
 		{
 			
 			DateTime dtim= new DateTime(0);
