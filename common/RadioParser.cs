@@ -6,22 +6,22 @@ using System.Xml;
 
 namespace common
 {
-    // ѕараметры дл¤ сигнализации об ошибке
+    // Параметры для сигнализации об ошибке
     /// <summary>Error</summary>
     /// <param name="sender">parent radio parser</param>
     /// <param name="Code">error code</param>
     /// <param name="Error">description of error</param>
     public delegate void eError(object sender, int Code, string Error);
 
-    // ѕараметры прогресса процесса обмена информацией с радиостанцией передаютс¤ через событие OnProgress
+    // Параметры прогресса процесса обмена информацией с радиостанцией передаются через событие OnProgress
     /// <summary>Progress some process.</summary>
     /// <param name="sender">parent radio parser</param>
     /// <param name="Maximum">maximum value of progress state</param>
     /// <param name="Value">current value of progress state</param>
     public delegate void eProgress(object sender, int Maximum, int Value);
 
-    // eSimple2 используетс¤ в событиях начатиа считывани¤/записи информации в радиостанции, эти событи¤
-    // вызываютс¤, когда завершена подготовке, и непосредственно начинается запись/чтение из радиостанции
+    // eSimple2 используется в событиях начатиа считывания/записи информации в радиостанции, эти события
+    // вызываются, когда завершена подготовке, и непосредственно начинается запись/чтение из радиостанции
     // тут как раз можно блокировать пульт. а после OnLoad/OnSave блокировку снимать.
     /// <summary>Called when parser ready for data</summary>
     /// <param name="sender">parent radio parser</param>
@@ -62,15 +62,15 @@ namespace common
         #endregion
 
         /// <summary>Type events</summary>
-        public virtual event eError Error; // информаци¤ об ошибках возник. в процессе обмена
+        public virtual event eError Error; // информация об ошибках возник. в процессе обмена
         /// <summary>Type events</summary>
-        public virtual event eProgress Progress; // сообщени¤ для отображени¤
+        public virtual event eProgress Progress; // сообщения для отображения
         /// <summary>Type events</summary>
         public virtual event eSimple2 OnLoad; // начала загрузки/записи
         /// <summary>Type events</summary>
         public virtual event eSimple2 OnSave; // начала загрузки/записи
         /// <summary>Type events</summary>
-        public virtual event eInfo OnGetInfo; // считана/запис. по¤вилась инфо
+        public virtual event eInfo OnGetInfo; // считана/запис. появилась инфо
         /// <summary>Type events</summary>
         public virtual event eSignatureCheck OnKeyRequired; // для защиты
 
